@@ -538,7 +538,6 @@ namespace Cyritia.Tools.Utility
         }
         public static void LogWarning(string warningMessage, Exception e)
         {
-            var logger = new System.Diagnostics.EventLog();
             StringBuilder sb = new StringBuilder();
 
             try
@@ -575,6 +574,7 @@ namespace Cyritia.Tools.Utility
 
                 if (Environment.OSVersion.Platform == PlatformID.Win32NT)
                 {
+                    var logger = new System.Diagnostics.EventLog();
                     logger.Source = System.Reflection.Assembly.GetCallingAssembly().GetName().Name;
                     logger.WriteEntry(sb.ToString(), EventLogEntryType.Warning);
                 }
@@ -591,7 +591,6 @@ namespace Cyritia.Tools.Utility
         }
         public static void LogInformation(string informationMessage, bool noMail)
         {
-            var logger = new System.Diagnostics.EventLog();
             var stringBuilder = new StringBuilder();
 
             try
@@ -608,6 +607,7 @@ namespace Cyritia.Tools.Utility
 
                 if (Environment.OSVersion.Platform == PlatformID.Win32NT)
                 {
+                    var logger = new System.Diagnostics.EventLog();
                     logger.Source = System.Reflection.Assembly.GetCallingAssembly().GetName().Name;
                     logger.WriteEntry(stringBuilder.ToString(), EventLogEntryType.Information);
                 }
@@ -706,7 +706,7 @@ namespace Cyritia.Tools.Utility
         public static List<DataRow> DataRowsFromDataSet(DataSet ds, int table = 0)
         {
             List<DataRow> ret = new List<DataRow>();
-            if (!DataSetEmpty(ds) && ds.Tables[table].Rows.Count > 0)
+            if (!DataSetEmpty(ds, table) && ds.Tables[table].Rows.Count > 0)
             {
                 foreach (DataRow dr in ds.Tables[table].Rows)
                 {
