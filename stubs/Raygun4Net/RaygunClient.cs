@@ -10,7 +10,7 @@ namespace Mindscape.Raygun4Net
 {
     public class RaygunClient
     {
-        public const string DefaultEndpoint = "http://localhost:5380/entries";
+        private const string DefaultEndpoint = "http://localhost:5380/entries";
 
         private static readonly HttpClient _http = new HttpClient();
         private readonly string _apiKey;
