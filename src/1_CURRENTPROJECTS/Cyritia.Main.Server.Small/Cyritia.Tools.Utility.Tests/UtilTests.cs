@@ -110,6 +110,7 @@ namespace Cyritia.Tools.Utility.Tests
             Assert.False(Util.IsDate("x"));
             Assert.True(Util.IsDate((object)new DateTime(2024, 5, 1)));
             Assert.False(Util.IsDate((object)5));
+            Assert.False(Util.IsDate((object)null));
             Assert.True(Util.IsEmailAddress("anna@example.fi"));
             Assert.False(Util.IsEmailAddress("anna.example.fi"));
             Assert.False(Util.IsEmailAddress("anna@example"));
@@ -225,7 +226,7 @@ namespace Cyritia.Tools.Utility.Tests
             Assert.False(Util.DataSetEmpty(DataSetOf(1)));
             Assert.False(Util.DataSetEmpty(DataSetOf(0, 2), 1));
             Assert.True(Util.DataSetEmpty(DataSetOf(2, 0), 1));
-            Assert.False(Util.DataSetEmpty(DataSetOf(0), 5));
+            Assert.True(Util.DataSetEmpty(DataSetOf(1), 5));
             Assert.True(Util.DataSetNothing(null));
             Assert.True(Util.DataSetNothing(new DataSet()));
             Assert.False(Util.DataSetNothing(DataSetOf(0)));
@@ -237,13 +238,14 @@ namespace Cyritia.Tools.Utility.Tests
         {
             Assert.Equal(2, Util.DataRowsFromDataSet(DataSetOf(0, 2), 1).Count);
             Assert.Empty(Util.DataRowsFromDataSet(new DataSet(), 1));
+            Assert.Empty(Util.DataRowsFromDataSet(DataSetOf(1), 5));
             Assert.Empty(Util.DataRowsFromDataSet(null));
         }
 
         [Fact]
-        public void GetCurrentDirectory_IsTheLibraryFolder_WithBackslashes()
+        public void GetCurrentDirectory_IsTheLibraryFolder()
         {
-            string folder = Path.GetDirectoryName(typeof(Util).Assembly.Location).TrimStart('/').Replace('/', '\\');
+            string folder = Path.GetDirectoryName(typeof(Util).Assembly.Location);
             Assert.Equal(folder, Util.GetCurrentDirectory());
         }
     }

@@ -388,6 +388,7 @@ namespace Cyritia.Tools.Utility
 
         public static bool IsDate(object obj)
         {
+            if (obj == null) return false;
             if (typeof(string) == obj.GetType())
             {
                 return IsDate(Convert.ToString(obj));
@@ -656,7 +657,7 @@ namespace Cyritia.Tools.Utility
         {
             if (ds == null) return true;
             if (ds.Tables.Count == 0) return true;
-            if ((index >= 0 & index < ds.Tables.Count) && ds.Tables[index].Rows.Count == 0) return true;
+            if (!(index >= 0 & index < ds.Tables.Count) || ds.Tables[index].Rows.Count == 0) return true;
             return false;
         }
 
@@ -670,10 +671,8 @@ namespace Cyritia.Tools.Utility
         public static string GetCurrentDirectory()
         {
             string workFolder = null;
-            workFolder = Assembly.GetExecutingAssembly().CodeBase;
-            workFolder = workFolder.Replace("file:///", "");
-            workFolder = workFolder.Substring(0, workFolder.LastIndexOf("/"));
-            workFolder = workFolder.Replace("/", @"\");
+            workFolder = Assembly.GetExecutingAssembly().Location;
+            workFolder = System.IO.Path.GetDirectoryName(workFolder);
             return workFolder;
         }
 
