@@ -74,19 +74,19 @@ namespace Cyritia.Tools.Utility
                 return sourceFolders[0];
             }
 
-            List<string> foldersinMain = sourceFolders.Where(a => a.ToLower().Contains(@"\main\")).ToList();
+            List<string> foldersInMain = sourceFolders.Where(a => a.ToLower().Contains(@"\main\")).ToList();
 
-            if (!forceChoice && foldersinMain.Count == 1)
+            if (!forceChoice && foldersInMain.Count == 1)
             {
-                return foldersinMain[0];
+                return foldersInMain[0];
             }
 
             Console.WriteLine("Select folder by typing the number in the beginning of the row and pressing enter:");
 
             int count = 1;
-            foreach (string fold in sourceFolders)
+            foreach (string folder in sourceFolders)
             {
-                Console.WriteLine(count++ + ". " + fold);
+                Console.WriteLine(count++ + ". " + folder);
             }
             Console.Write(">>> (1) ");
             var ret = Console.ReadLine();

@@ -494,21 +494,21 @@ namespace Cyritia.Tools.Utility
 
                 if (!noMail)
                 {
-                    var sePropTags = new List<string>();
+                    var tags = new List<string>();
 
                     if (sendImmediately)
                     {
-                        sePropTags.Add("UNHANDLED");
+                        tags.Add("UNHANDLED");
                     }
                     if (!string.IsNullOrEmpty(message))
                     {
-                        sePropTags.Add(message);
+                        tags.Add(message);
                     }
                     if (e is IExceptionDescription desc1 && !string.IsNullOrEmpty(desc1.Description))
                     {
-                        sePropTags.Add(desc1.Description);
+                        tags.Add(desc1.Description);
                     }
-                    sePropTags.Add(sb.ToString());
+                    tags.Add(sb.ToString());
 
                     var user = new RaygunIdentifierMessage(Environment.UserDomainName + "\\" + Environment.UserName);
 
@@ -518,7 +518,7 @@ namespace Cyritia.Tools.Utility
                     .SetExceptionDetails(e)
                     .SetEnvironmentDetails()
                     .SetClientDetails()
-                    .SetTags(sePropTags.ToArray())
+                    .SetTags(tags.ToArray())
                     .Build();
 
                     if (sendImmediately)
