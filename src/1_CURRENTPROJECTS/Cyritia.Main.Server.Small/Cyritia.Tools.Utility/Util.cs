@@ -115,13 +115,13 @@ namespace Cyritia.Tools.Utility
             {
                 return string.Empty;
             }
-            if ((value is string) && (string)value == string.Empty)
+            if (value is string text && text == string.Empty)
             {
                 return string.Empty;
             }
             decimal r = Convert.ToDecimal(value);
             decimal floor = Math.Floor(r);
-            if (r - floor == 0 || r - floor >= (decimal)0.01)
+            if (r - floor == 0 || r - floor >= 0.01m)
             {
                 return r.ToString("#0.00#");
             }
@@ -305,7 +305,7 @@ namespace Cyritia.Tools.Utility
         /// <returns>True if string can be converted to int. Otherwise false.</returns>
         public static bool IsInt(string s)
         {
-            return int.TryParse(s, System.Globalization.NumberStyles.Integer, NumberFormatInfo.CurrentInfo, out int i);
+            return int.TryParse(s, System.Globalization.NumberStyles.Integer, NumberFormatInfo.CurrentInfo, out _);
         }
 
         /// <summary>
@@ -365,7 +365,6 @@ namespace Cyritia.Tools.Utility
             if (o == null) return false;
             if (_numericTypes.Contains(o.GetType())) return true;
             if (o is Enum && _numericTypes.Contains(Enum.GetUnderlyingType(o.GetType()))) return true;
-            if (o == null) return false;
             if (o is DBNull) return false;
             if (o is byte[]) return false;
             return IsNumeric(o.ToString());
@@ -383,7 +382,7 @@ namespace Cyritia.Tools.Utility
             {
                 return false;
             }
-            return DateTime.TryParse(s, out DateTime result);
+            return DateTime.TryParse(s, out _);
         }
 
         public static bool IsDate(object obj)
@@ -670,10 +669,7 @@ namespace Cyritia.Tools.Utility
 
         public static string GetCurrentDirectory()
         {
-            string workFolder = null;
-            workFolder = Assembly.GetExecutingAssembly().Location;
-            workFolder = System.IO.Path.GetDirectoryName(workFolder);
-            return workFolder;
+            return System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
         }
 
         public static int IntegerOrZero(object val)
@@ -712,7 +708,7 @@ namespace Cyritia.Tools.Utility
                     ret.Add(dr);
                 }
             }
-            return (ret);
+            return ret;
         }
 
     }
